@@ -1,0 +1,7 @@
+namespace WelroMex
+{
+    /// <summary>
+    /// Signature for handlers notified when an e-mail message is sent.
+    /// </summary>
+    public delegate void DelegateEMailSent(object sender, EMailSendingEventArgs e);
+}
