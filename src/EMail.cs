@@ -7,9 +7,6 @@ using System.ComponentModel;
 
 namespace WelroMex
 {
-	// Declare a delegate for the OnEMailSent event
-	public delegate void DelegateEMailSent (object sender, EMailSendingEventArgs e);
-
 	/// <summary>
 	/// One instance builds one message; the recipient lists and attachments accumulate across calls
 	/// and are never cleared.
@@ -198,7 +195,7 @@ namespace WelroMex
 			m_Msg.Attachments.Dispose();
 				
 			// Raise an event aboutEMail sending process
-			(OnEMailSent)(this, Args);
+			OnEMailSent(this, Args);
 		}
 	}
 }

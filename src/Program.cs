@@ -203,10 +203,11 @@ namespace WelroMex
                     {
                         SendingInProgress = true;
                         // SMTP sending finishes through the EMailSent event. The loop below pumps
-                        // messages until EMailSendingCompleted clears SendingInProgress. If
-                        // SendEmail fails before sending starts, the flag is never cleared.
-                        SendEmail();
-                        WaitForEndOfSending();
+                        // messages until EMailSendingCompleted clears SendingInProgress.
+                        if (SendEmail())
+                        {
+                            WaitForEndOfSending();
+                        }
                     }
                     else
                     {
@@ -959,6 +960,12 @@ namespace WelroMex
         /// </summary>
         public static void RemoveRegistryKey()
         {
+            // In browser-plugin mode the first argument is the settings key itself.
+            if (UIMode != UIModes.Sending_Mail)
+            {
+                return;
+            }
+
             RegistryHandler rh = new RegistryHandler();
             rh.KeyName = Environment.GetCommandLineArgs()[1];
             rh.DeleteKey();

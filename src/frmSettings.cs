@@ -602,15 +602,15 @@ namespace WelroMex
 			{
                 rh.KeyName = Environment.GetCommandLineArgs()[1] + @"\" + RegistryHandler.RegistryNames[1];
 			}
-			if(Program.UIMode == Program.UIModes.Settings)
+			if(Program.UIMode == Program.UIModes.Access_Settings)
 			{
                 rh.KeyName = Environment.GetCommandLineArgs()[1] + @"\" + RegistryHandler.RegistryNames[1];
 			}
 
 			if(rbUseMAPIClient.Checked)
-				rh.SetValue(RegistryHandler.RegistryNameIDs.SenderClient, Convert.ToString((int)Program.SenderClientTypes.MAPI));
+				rh.SetValue(RegistryHandler.RegistryNameIDs.SenderClient, Convert.ToString((int)Program.SenderClients.MAPI));
 			if(rbUseSMTPClient.Checked)
-				rh.SetValue(RegistryHandler.RegistryNameIDs.SenderClient, Convert.ToString((int)Program.SenderClientTypes.SMTP));
+				rh.SetValue(RegistryHandler.RegistryNameIDs.SenderClient, Convert.ToString((int)Program.SenderClients.SMTP));
 
 			rh.SetValue(RegistryHandler.RegistryNameIDs.SMTPServer, txtSMTPServer.Text);
 			rh.SetValue(RegistryHandler.RegistryNameIDs.SMTPPort, txtSMTPPort.Text);
@@ -682,13 +682,13 @@ namespace WelroMex
 			{
                 rh.KeyName = Environment.GetCommandLineArgs()[1] + @"\" + RegistryHandler.RegistryNames[1];
 			}
-			if(Program.UIMode == Program.UIModes.Settings)
+			if(Program.UIMode == Program.UIModes.Access_Settings)
 			{
                 rh.KeyName = Environment.GetCommandLineArgs()[1] + @"\" + RegistryHandler.RegistryNames[1];
 			}
 
-			rbUseMAPIClient.Checked = Convert.ToInt32(rh.GetValue(RegistryHandler.RegistryNameIDs.SenderClient)) == (int)Program.SenderClientTypes.MAPI;
-			rbUseSMTPClient.Checked = Convert.ToInt32(rh.GetValue(RegistryHandler.RegistryNameIDs.SenderClient)) == (int)Program.SenderClientTypes.SMTP;
+			rbUseMAPIClient.Checked = Convert.ToInt32(rh.GetValue(RegistryHandler.RegistryNameIDs.SenderClient)) == (int)Program.SenderClients.MAPI;
+			rbUseSMTPClient.Checked = Convert.ToInt32(rh.GetValue(RegistryHandler.RegistryNameIDs.SenderClient)) == (int)Program.SenderClients.SMTP;
 
 			txtSMTPServer.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.SMTPServer);
 			txtSMTPPort.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.SMTPPort);
