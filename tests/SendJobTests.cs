@@ -75,7 +75,10 @@ namespace WelroMex.Tests
             string sXdotool = "search --sync --name \"E-mail sending utility\" windowfocus --sync key Return";
             Process pUser = Process.Start(new ProcessStartInfo("xdotool", sXdotool) { UseShellExecute = false });
             Assert.AreEqual(1, Harness.WaitForExit(pWelroMex));
-            pUser.WaitForExit(10000);
+            if (!pUser.WaitForExit(10000))
+            {
+                pUser.Kill();
+            }
         }
 
         [Test]
