@@ -154,7 +154,8 @@ namespace WelroMex
 				smtpClient.Timeout = 20000;
 
 				// Set up the method that will process the EMail notification each time an 
-				// EMail is sent
+				// EMail is sent; it is removed first, so a repeated SendMail subscribes it only once
+				smtpClient.SendCompleted -= new SendCompletedEventHandler(EMailSending_OnCompleted);
 				smtpClient.SendCompleted += new SendCompletedEventHandler(EMailSending_OnCompleted);
 
 				// Start the asynchronous send method. Pass the message as user token to get it back 
@@ -186,8 +187,8 @@ namespace WelroMex
 			// Get the Msg object the operation just finished with, sending it to the 
 			// newsletter sender.
 			MailMessage M = (MailMessage)e.UserState;
-			// Assumes at least one To recipient; with only Cc or Bcc, indexing To[0] throws.
-			EMailSendingEventArgs Args = new EMailSendingEventArgs(e, M.To[0].Address);
+			// A message with only Cc or Bcc recipients has no To address to report
+			EMailSendingEventArgs Args = new EMailSendingEventArgs(e, M.To.Count > 0 ? M.To[0].Address : "");
 
 			M = null;
 			// Attachments are freed only after completion, because the files must stay open while

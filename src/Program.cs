@@ -504,6 +504,30 @@ namespace WelroMex
                         MissingFilesFromZIP += string.Format("'{0}'\r\n", sCurrentFileName);
                     }
 
+                    // XML formats bring the .xml companion of the first file, HTML image formats each
+                    // page's image, named as for single attachments below
+                    string sCompanionFile = "";
+                    if (i == 1 && FFR_XML_GIF <= FileFormat && FileFormat <= FFR_XML_PDF)
+                    {
+                        sCompanionFile = sFileName2.Substring(0, sFileName2.Length - 10) + ".xml";
+                    }
+                    if (FFR_HTML_GIF <= FileFormat && FileFormat <= FFR_HTML_BMP)
+                    {
+                        sCompanionFile = sMainFileName + new string[] { ".gif", ".png", ".jpg", ".bmp" }[FileFormat - FFR_HTML_GIF];
+                    }
+                    if (sCompanionFile != "")
+                    {
+                        if (Common.CheckFileExists(FilePath + "\\" + sCompanionFile))
+                        {
+                            szc.CompressFiles(sTempFileName, FilePath + "\\" + sCompanionFile);
+                            szc.CompressionMode = SevenZip.CompressionMode.Append;
+                        }
+                        else
+                        {
+                            MissingFilesFromZIP += string.Format("'{0}'\r\n", FilePath + "\\" + sCompanionFile);
+                        }
+                    }
+
                     if (FileFormat == FFR_HTML)
                     {
                         string sMainFileNameHTM = sMainFileName + ".htm";
@@ -1156,6 +1180,7 @@ namespace WelroMex
                         }
                     }
                 }
+                webResponse.Close();
             }
             catch (Exception ex)
             {

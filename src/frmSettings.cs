@@ -798,13 +798,6 @@ namespace WelroMex
 			btnCancel.Enabled = false;
 			this.Refresh();
 
-			// After the test e-mail has been sent, the current SMTP settings became original ones
-			m_szSMTPServerOriginal = txtSMTPServer.Text;
-			m_szSMTPPortOriginal = txtSMTPPort.Text;
-			m_szSMTPUserNameOriginal = txtSMTPUserName.Text;
-			m_szSMTPUserPWDOriginal = txtSMTPPassword1.Text;
-			m_bSMTPSSLEnblOriginal = chkSMTPEnableSSL.Checked;
-
 			if (!m_email.SendMail())
 			{
 				picProgress.Visible = false;
@@ -858,7 +851,16 @@ namespace WelroMex
 			}
 
 			if(args.GetEventArgs.Error == null)
+			{
 				szMessage = "Test e-mail has been sent.";
+
+				// After the test e-mail has been sent, the current SMTP settings became original ones
+				m_szSMTPServerOriginal = txtSMTPServer.Text;
+				m_szSMTPPortOriginal = txtSMTPPort.Text;
+				m_szSMTPUserNameOriginal = txtSMTPUserName.Text;
+				m_szSMTPUserPWDOriginal = txtSMTPPassword1.Text;
+				m_bSMTPSSLEnblOriginal = chkSMTPEnableSSL.Checked;
+			}
 			else
 				szMessage = @"Test e-mail sending error: " + szErrorText;
 
@@ -972,7 +974,8 @@ namespace WelroMex
 		/// <param name="e"></param>
 		private void txtSMTPPort_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			if(bNumberKey == false)
+			// A digit key held with Shift gives a symbol, so the character itself is checked too
+			if(bNumberKey == false || !(('0' <= e.KeyChar && e.KeyChar <= '9') || e.KeyChar == '\b'))
 				e.Handled = true;
 		}
 

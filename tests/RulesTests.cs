@@ -87,6 +87,12 @@ namespace WelroMex.Tests
             {
                 Harness.WriteFile(sFolder, sName, sName);
             }
+            for (int i = 1; i <= 4; i++)
+            {
+                Harness.WriteFile(sFolder, "Report000" + i + ".png", "page");
+                Harness.WriteFile(sFolder, "Page000" + i + ".htm", "page");
+                Harness.WriteFile(sFolder, "Page000" + i + ".png", "image");
+            }
 
             // More than 3 files: one ZIP, named without the counter's page part
             CollectionAssert.AreEqual(new string[] { "Report (2).zip" },
@@ -99,6 +105,11 @@ namespace WelroMex.Tests
             // XML formats bring the .xml companion, HTML image formats the image
             CollectionAssert.AreEqual(new string[] { "Repo.xml", "Report0001.png" }, InitAttachments(sFolder, 32, "Report0001.png"));
             CollectionAssert.AreEqual(new string[] { "Page.htm", "Page.png" }, InitAttachments(sFolder, 27, "Page.htm"));
+            // ... into the ZIP of more than 3 files too
+            InitAttachments(sFolder, 32, "Report0001.png", "Report0002.png", "Report0003.png", "Report0004.png");
+            CollectionAssert.AreEquivalent(new string[] { "Repo.xml", "Report0001.png", "Report0002.png", "Report0003.png", "Report0004.png" }, TakeZIP());
+            InitAttachments(sFolder, 27, "Page0001.htm", "Page0002.htm", "Page0003.htm", "Page0004.htm");
+            CollectionAssert.IsSubsetOf(new string[] { "Page0001.png", "Page0004.png" }, TakeZIP());
             CollectionAssert.IsEmpty(Harness.Messages);
 
             // A missing file is shown and listed
@@ -124,7 +135,8 @@ namespace WelroMex.Tests
                 Harness.SetOn(oEmail, "Subject", "Rule " + i);
                 Harness.SetOn(oEmail, "Body", saCases[i, 1]);
                 Harness.SetOn(oEmail, "PriorityIndex", Convert.ToInt32(saCases[i, 0]));
-                Harness.CallOn(oEmail, "AddTo", "to@example.com");
+                // The second mail has only a Cc recipient
+                Harness.CallOn(oEmail, i == 0 ? "AddTo" : "AddCc", "to@example.com");
                 Assert.IsTrue((bool)Harness.CallOn(oEmail, "SendMail"));
                 Harness.WaitFor(() => bSent, 30, "the mail to be sent");
 

@@ -152,6 +152,10 @@ namespace WelroMex.Tests
             Harness.CallOn(fSettings, "txtSMTPPort_KeyDown", txtPort, new KeyEventArgs(Keys.D7));
             Harness.CallOn(fSettings, "txtSMTPPort_KeyPress", txtPort, kpea);
             Assert.IsFalse(kpea.Handled, "a digit is taken");
+            kpea = new KeyPressEventArgs('&');
+            Harness.CallOn(fSettings, "txtSMTPPort_KeyDown", txtPort, new KeyEventArgs(Keys.D7 | Keys.Shift));
+            Harness.CallOn(fSettings, "txtSMTPPort_KeyPress", txtPort, kpea);
+            Assert.IsTrue(kpea.Handled, "the symbol of a digit key held with Shift is refused");
 
             // The SMTP page is refused while the default mail client is chosen
             TabControl tabSettings = Harness.Control<TabControl>(fSettings, "tabSettings");
