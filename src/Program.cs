@@ -51,6 +51,9 @@ namespace WelroMex
         const int FFR_XML_BMP = 34;
         const int FFR_XML_PDF = 35;
 
+        // Folder id of SHGetFolderPath for the user's application data folder
+        const int CSIDL_APPDATA = 26;
+
         #endregion Constants
 
         #region Private and public global variables
@@ -409,10 +412,9 @@ namespace WelroMex
                     // Save file to local drive
                     if (sCurrentFileName.Substring(0, 4) == "http")
                     {
-                        System.Text.StringBuilder bSHPath = new System.Text.StringBuilder(260);
-                        // The value 26 is passed here only because it equals FFR_HTML_GIF. The
-                        // downloaded file goes into the folder this call returns.
-                        long l = SHGetFolderPath(0, FFR_HTML_GIF /* 26 */, 0, 0, bSHPath);
+                        System.Text.StringBuilder sbSHPath = new System.Text.StringBuilder(260);
+                        // The downloaded file goes into the application data folder.
+                        long l = SHGetFolderPath(0, CSIDL_APPDATA, 0, 0, sbSHPath);
 
                         // On these return values no folder path is available. Returning here
                         // leaves Attachments empty and the archive names unset.
@@ -421,7 +423,7 @@ namespace WelroMex
                             MessageBox.Show("Cannot read user app data directory", "Error");
                             return;
                         }
-                        String sDestinationFileName = bSHPath.ToString() + "\\" + sFileName;
+                        String sDestinationFileName = sbSHPath.ToString() + "\\" + sFileName;
                         // The download has a 15-second timeout. SaveFileFromURL rethrows any
                         // failure wrapped in a new exception, so a failed download ends the run
                         // here.
