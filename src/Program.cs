@@ -385,8 +385,8 @@ namespace WelroMex
             // must travel with it. More than 3 files of any format are also bundled into one
             // archive instead of being attached one by one.
             ZIPAttachment = (FileFormat == FFR_HTML || FileCount > 3);
-            string sTemp = "";
-            string sTempFileName = "";
+            string sZIPFileName = "";
+            string sZIPFileNameWithPath = "";
 
             // Get log filenames
             MissingFiles = "";
@@ -399,15 +399,15 @@ namespace WelroMex
                 {
                     // Cut filename from first argument
                     sCurrentFileName = Environment.GetCommandLineArgs()[3];
-                    int iSep = sCurrentFileName.LastIndexOf("\\");
-                    if (iSep == -1)
+                    int iURLSep = sCurrentFileName.LastIndexOf("\\");
+                    if (iURLSep == -1)
                     {
-                        iSep = sCurrentFileName.LastIndexOf("/");
+                        iURLSep = sCurrentFileName.LastIndexOf("/");
                     }
                     // The downloaded file keeps the part of the address after the last backslash,
-                    // or after the last slash if there is no backslash. When neither exists, iSep
-                    // is -1 and the whole string is used.
-                    string sFileName = sCurrentFileName.Substring(iSep + 1, sCurrentFileName.Length - 1 - iSep);
+                    // or after the last slash if there is no backslash. When neither exists,
+                    // iURLSep is -1 and the whole string is used.
+                    string sURLFileName = sCurrentFileName.Substring(iURLSep + 1, sCurrentFileName.Length - 1 - iURLSep);
 
                     // Save file to local drive
                     if (sCurrentFileName.Substring(0, 4) == "http")
@@ -423,7 +423,7 @@ namespace WelroMex
                             MessageBox.Show("Cannot read user app data directory", "Error");
                             return;
                         }
-                        String sDestinationFileName = sbSHPath.ToString() + "\\" + sFileName;
+                        String sDestinationFileName = sbSHPath.ToString() + "\\" + sURLFileName;
                         // The download has a 15-second timeout. SaveFileFromURL rethrows any
                         // failure wrapped in a new exception, so a failed download ends the run
                         // here.
@@ -436,14 +436,14 @@ namespace WelroMex
                     rhRegistryHandler.AttachmentIndex = i;
                     sCurrentFileName = rhRegistryHandler.GetValue(RegistryHandler.RegistryNameIDs.Attachment);
                 }
-                int iSep2 = sCurrentFileName.LastIndexOf("\\");
+                int iSep = sCurrentFileName.LastIndexOf("\\");
                 // Attachments are later rebuilt as FilePath plus a bare name, so the folder of the
                 // last file processed is the folder used for all of them.
-                FilePath = sCurrentFileName.Substring(0, iSep2);
-                string sFileName2 = sCurrentFileName.Substring(iSep2 + 1, sCurrentFileName.Length - (iSep2 + 1));
+                FilePath = sCurrentFileName.Substring(0, iSep);
+                string sFileName = sCurrentFileName.Substring(iSep + 1, sCurrentFileName.Length - (iSep + 1));
                 // Drops a 4-character extension such as ".htm" or ".png". A longer extension would
                 // leave part of it in the main name.
-                string sMainFileName = sFileName2.Substring(0, sFileName2.Length - 4);
+                string sMainFileName = sFileName.Substring(0, sFileName.Length - 4);
 
                 if (ZIPAttachment)
                 {
@@ -453,25 +453,25 @@ namespace WelroMex
                     {
                         if (FileCount == 1)
                         {
-                            sTemp = sMainFileName + ".zip";
+                            sZIPFileName = sMainFileName + ".zip";
                         }
                         else
                         {
-                            iSep2 = sMainFileName.LastIndexOf("(");
-                            string sCounter = sMainFileName.Substring(iSep2, sMainFileName.Length - iSep2);
+                            iSep = sMainFileName.LastIndexOf("(");
+                            string sCounter = sMainFileName.Substring(iSep, sMainFileName.Length - iSep);
                             // With several files, the name keeps its "(n)" counter but loses the 7
                             // characters before "(". For "Report_page01(2)", the base is
                             // "Report_page01", so the 7 characters cut from its end leave
                             // "Report", and the name becomes "Report (2).zip". Every file of one
                             // run maps to the same archive name, so all of them land in one ZIP.
-                            sTemp = sMainFileName.Substring(0, iSep2 - 7) + " " + sCounter + ".zip";
+                            sZIPFileName = sMainFileName.Substring(0, iSep - 7) + " " + sCounter + ".zip";
                         }
                     }
                     else
                     {
                         if (FileCount == 1)
                         {
-                            sTemp = sMainFileName + ".zip";
+                            sZIPFileName = sMainFileName + ".zip";
                         }
                         else
                         {
@@ -479,12 +479,12 @@ namespace WelroMex
                             // that every file of a multi-file run shares one archive name. For
                             // "Report_page1" the result is "Repor.zip". For "Report_p00001" it is
                             // "Report_.zip".
-                            sTemp = sMainFileName.Substring(0, sMainFileName.Length - 6) + ".zip";
+                            sZIPFileName = sMainFileName.Substring(0, sMainFileName.Length - 6) + ".zip";
                         }
                     }
 
                     // Zip file
-                    sTempFileName = Path.GetTempPath() + sTemp;
+                    sZIPFileNameWithPath = Path.GetTempPath() + sZIPFileName;
                     if (szc == null)
                     {
                         szc = new SevenZip.SevenZipCompressor();
@@ -493,7 +493,7 @@ namespace WelroMex
 
                     if (Common.CheckFileExists(sCurrentFileName))
                     {
-                        szc.CompressFiles(sTempFileName, sCurrentFileName);
+                        szc.CompressFiles(sZIPFileNameWithPath, sCurrentFileName);
                         // After the first file creates the archive, Append mode makes the later
                         // CompressFiles calls add to the same ZIP instead of overwriting it. The
                         // mode is only switched when a file was actually written, so a missing
@@ -511,7 +511,7 @@ namespace WelroMex
                     string sCompanionFile = "";
                     if (i == 1 && FFR_XML_GIF <= FileFormat && FileFormat <= FFR_XML_PDF)
                     {
-                        sCompanionFile = sFileName2.Substring(0, sFileName2.Length - 10) + ".xml";
+                        sCompanionFile = sFileName.Substring(0, sFileName.Length - 10) + ".xml";
                     }
                     if (FFR_HTML_GIF <= FileFormat && FileFormat <= FFR_HTML_BMP)
                     {
@@ -521,7 +521,7 @@ namespace WelroMex
                     {
                         if (Common.CheckFileExists(FilePath + "\\" + sCompanionFile))
                         {
-                            szc.CompressFiles(sTempFileName, FilePath + "\\" + sCompanionFile);
+                            szc.CompressFiles(sZIPFileNameWithPath, FilePath + "\\" + sCompanionFile);
                             szc.CompressionMode = SevenZip.CompressionMode.Append;
                         }
                         else
@@ -538,7 +538,7 @@ namespace WelroMex
 
                         if (Common.CheckFileExists(FilePath + "\\" + sMainFileNameCSS))
                         {
-                            szc.CompressFiles(sTempFileName, FilePath + "\\" + sMainFileNameCSS);
+                            szc.CompressFiles(sZIPFileNameWithPath, FilePath + "\\" + sMainFileNameCSS);
                         }
                         if (Common.CheckFolderIsNotEmpty(FilePath + "\\" + sMainFileNameDIR))
                         {
@@ -546,7 +546,7 @@ namespace WelroMex
                             // paths in the HTML still resolve. It is reset afterwards so later
                             // single files are stored without a directory root.
                             szc.PreserveDirectoryRoot = true;
-                            szc.CompressDirectory(FilePath + "\\" + sMainFileNameDIR, sTempFileName);
+                            szc.CompressDirectory(FilePath + "\\" + sMainFileNameDIR, sZIPFileNameWithPath);
                             szc.PreserveDirectoryRoot = false;
                         }
 
@@ -560,11 +560,11 @@ namespace WelroMex
                             {
                                 if (Common.CheckFileExists(FilePath + "\\" + sFontFile + ".ttf"))
                                 {
-                                    szc.CompressFiles(sTempFileName, FilePath + "\\" + sFontFile + ".ttf");
+                                    szc.CompressFiles(sZIPFileNameWithPath, FilePath + "\\" + sFontFile + ".ttf");
                                 }
                                 if (Common.CheckFileExists(FilePath + "\\" + sFontFile + ".eot"))
                                 {
-                                    szc.CompressFiles(sTempFileName, FilePath + "\\" + sFontFile + ".eot");
+                                    szc.CompressFiles(sZIPFileNameWithPath, FilePath + "\\" + sFontFile + ".eot");
                                 }
                             }
                         }
@@ -576,11 +576,11 @@ namespace WelroMex
                             {
                                 if (Common.CheckFileExists(FilePath + "\\" + sFontFile + ".ttf"))
                                 {
-                                    szc.CompressFiles(sTempFileName, FilePath + "\\" + sFontFile + ".ttf");
+                                    szc.CompressFiles(sZIPFileNameWithPath, FilePath + "\\" + sFontFile + ".ttf");
                                 }
                                 if (Common.CheckFileExists(FilePath + "\\" + sFontFile + ".eot"))
                                 {
-                                    szc.CompressFiles(sTempFileName, FilePath + "\\" + sFontFile + ".eot");
+                                    szc.CompressFiles(sZIPFileNameWithPath, FilePath + "\\" + sFontFile + ".eot");
                                 }
                             }
                         }
@@ -596,7 +596,7 @@ namespace WelroMex
                             // The XML companion is added only once, for the first file. Its name
                             // is the file name with its last 10 characters replaced by ".xml". For
                             // "Report0001.png" (14 characters) this gives "Repo.xml".
-                            string sXMLFile = sFileName2.Substring(0, sFileName2.Length - 10) + ".xml";
+                            string sXMLFile = sFileName.Substring(0, sFileName.Length - 10) + ".xml";
 
                             if (sXMLFile != "")
                             {
@@ -612,7 +612,7 @@ namespace WelroMex
                         }
                     }
 
-                    Attachments.Add(sFileName2);
+                    Attachments.Add(sFileName);
 
                     if (!Common.CheckFileExists(sCurrentFileName))
                     {
@@ -655,9 +655,9 @@ namespace WelroMex
             // Add ZIP into attachment
             if (ZIPAttachment)
             {
-                ZIPFileName = sTemp;
-                ZIPFileNameWithPath = sTempFileName;
-                Attachments.Add(sTemp);
+                ZIPFileName = sZIPFileName;
+                ZIPFileNameWithPath = sZIPFileNameWithPath;
+                Attachments.Add(sZIPFileName);
 
                 // Display warning about files not found for zipping
                 if (MissingFilesFromZIP != "")
