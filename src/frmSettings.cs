@@ -52,7 +52,7 @@ namespace WelroMex
 
         bool bNumberKey = false;
 
-        WelroMex.EMail m_email;
+        EMail m_email;
 		private Timer m_Timer;
 
 		string m_szSMTPServerOriginal;
@@ -591,7 +591,7 @@ namespace WelroMex
 			if(!ValidateData())
 				return;
 
-			RegistryHandler rh = new WelroMex.RegistryHandler();
+			RegistryHandler rh = new RegistryHandler();
 
 			if(Program.UIMode == Program.UIModes.Sending_Mail)
 			{
@@ -672,7 +672,7 @@ namespace WelroMex
 
 		private void frmSettings_Load(object sender, System.EventArgs e)
 		{
-			RegistryHandler rh = new WelroMex.RegistryHandler();
+			RegistryHandler rh = new RegistryHandler();
 			if(Program.UIMode == Program.UIModes.Sending_Mail)
 			{
 				rh.KeyName = Environment.GetCommandLineArgs()[1];
@@ -697,9 +697,9 @@ namespace WelroMex
 			szSMTPPass = Common.ShuffleChars(szSMTPPass);
 			txtSMTPPassword1.Text = Common.HexToString(szSMTPPass); // SMTP password
 			txtSMTPPassword2.Text = txtSMTPPassword1.Text;
-			chkSMTPEnableSSL.Checked = rh.GetValue(RegistryHandler.RegistryNameIDs.SMTPEnableSSL) == "Yes" ? true : false;
+			chkSMTPEnableSSL.Checked = rh.GetValue(RegistryHandler.RegistryNameIDs.SMTPEnableSSL) == "Yes";
 
-			chkEmailSendSilently.Checked = rh.GetValue(RegistryHandler.RegistryNameIDs.EmailSendSilently) == "Yes" ? true : false;
+			chkEmailSendSilently.Checked = rh.GetValue(RegistryHandler.RegistryNameIDs.EmailSendSilently) == "Yes";
 			txtEmailSender.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.EmailSender);
 
 			txtEmailTo.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.EmailTo);
@@ -709,7 +709,7 @@ namespace WelroMex
 			txtEmailSubject.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.EmailSubject);
 			txtEmailBody.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.EmailBody);
 
-			chkLoggingEnabled.Checked = rh.GetValue(RegistryHandler.RegistryNameIDs.LoggingEnabled) == "Yes" ? true : false;
+			chkLoggingEnabled.Checked = rh.GetValue(RegistryHandler.RegistryNameIDs.LoggingEnabled) == "Yes";
 			txtLoggingDirectory.Text = rh.GetValue(RegistryHandler.RegistryNameIDs.LoggingDirectory);
 
 			// Save original SMTP settings
@@ -986,8 +986,8 @@ namespace WelroMex
 		/// <param name="e"></param>
 		private void txtSMTPPort_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if ((48 <= (int)e.KeyCode && (int)e.KeyCode <= 57 )||
-				(96 <= (int)e.KeyCode && (int)e.KeyCode <= 105) ||
+			if ((Keys.D0 <= e.KeyCode && e.KeyCode <= Keys.D9) ||
+				(Keys.NumPad0 <= e.KeyCode && e.KeyCode <= Keys.NumPad9) ||
 				(e.KeyCode == System.Windows.Forms.Keys.Back))
             {
                 bNumberKey = true;
