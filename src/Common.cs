@@ -167,8 +167,8 @@ namespace WelroMex
         public static string HexToString(string sData)
         {
             string sString = "";
-            int iLenght = (sData.Length / 2);
-            for (int i = 0; i <= (iLenght - 1); i++)
+            int iLength = (sData.Length / 2);
+            for (int i = 0; i <= (iLength - 1); i++)
             {
                 string s = sData.Substring(2 * i, 2);
                 int n = Convert.ToInt32(s, 16);

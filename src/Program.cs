@@ -365,8 +365,7 @@ namespace WelroMex
         static bool MAPIAvailable()
         {
             Mapi = new MAPI();
-            bool bMAPI = Mapi.InitMapi();
-            return bMAPI;
+            return Mapi.InitMapi();
         }
 
         static void InitAttachments(RegistryHandler rhRegistryHandler)
